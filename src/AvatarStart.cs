@@ -36,10 +36,10 @@ static class AvatarStart {
    if(!File.Exists(Path.Combine(root,"web_launcher.py"))) throw new Exception("请先完整解压客户端，再双击 Start.exe。");
    // The build counts as bundled if the runtime folder exists or the build info sets
    // bundled_python to true.
-   string python=null;string buildInfo=Path.Combine(root,"BUILD-INFO.json");bool desktop=Directory.Exists(Path.Combine(root,"runtime"))||(File.Exists(buildInfo)&&System.Text.RegularExpressions.Regex.IsMatch(File.ReadAllText(buildInfo),"\"bundled_python\"\\s*:\\s*true"));
+   string python=null;string buildInfo=Path.Combine(root,"BUILD-INFO.json");bool bundled=Directory.Exists(Path.Combine(root,"runtime"))||(File.Exists(buildInfo)&&System.Text.RegularExpressions.Regex.IsMatch(File.ReadAllText(buildInfo),"\"bundled_python\"\\s*:\\s*true"));
    // A bundled build never falls back to other interpreters: a broken runtime folder stops
    // start-up instead of silently using a system Python.
-   if(desktop){string embedded=Path.Combine(root,"runtime","python.exe");if(!Compatible(embedded))throw new Exception("内置运行环境缺失或损坏，请重新完整解压或重新安装数字人。");python=Path.Combine(root,"runtime","pythonw.exe");}
+   if(bundled){string embedded=Path.Combine(root,"runtime","python.exe");if(!Compatible(embedded))throw new Exception("内置运行环境缺失或损坏，请重新完整解压或重新安装数字人。");python=Path.Combine(root,"runtime","pythonw.exe");}
    if(python==null)foreach(string candidate in Candidates(root)){if(Compatible(candidate)){python=Path.Combine(Path.GetDirectoryName(candidate),"pythonw.exe");break;}}
    if(python==null) throw new Exception("未找到 Python 3.13 64 位环境。请安装 Python 3.13 x64（包含 pythonw.exe）后重试。");
    string argument="-u "+Quote(Path.Combine(root,"web_launcher.py"))+" --desktop";

@@ -28,7 +28,7 @@ static class AvatarStart {
   if(!File.Exists(executable)||!File.Exists(Path.Combine(Path.GetDirectoryName(executable),"pythonw.exe")))return false;
   // The probe prints 1 only for a 3.13 interpreter with 8-byte pointers, so 32-bit or other
   // versions are refused; a hang past 8 seconds or any start failure also counts as unusable.
-  try{ProcessStartInfo p=new ProcessStartInfo(executable,"-c \"import sys,struct;print(int(sys.version_info[:2]==(3,13) and struct.calcsize('P')==8))\"");p.UseShellExecute=false;p.CreateNoWindow=true;p.RedirectStandardOutput=true;p.RedirectStandardError=true;using(Process q=Process.Start(p)){if(!q.WaitForExit(8000)){q.Kill();return false;}return q.ExitCode==0&&q.StandardOutput.ReadToEnd().Trim()=="1";}}catch{return false;}
+  try{ProcessStartInfo info=new ProcessStartInfo(executable,"-c \"import sys,struct;print(int(sys.version_info[:2]==(3,13) and struct.calcsize('P')==8))\"");info.UseShellExecute=false;info.CreateNoWindow=true;info.RedirectStandardOutput=true;info.RedirectStandardError=true;using(Process probe=Process.Start(info)){if(!probe.WaitForExit(8000)){probe.Kill();return false;}return probe.ExitCode==0&&probe.StandardOutput.ReadToEnd().Trim()=="1";}}catch{return false;}
  }
  [STAThread] static int Main(string[] args){
   string root=AppDomain.CurrentDomain.BaseDirectory;

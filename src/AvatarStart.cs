@@ -19,8 +19,7 @@ static class AvatarStart {
   foreach(RegistryKey hive in new RegistryKey[]{Registry.CurrentUser,Registry.LocalMachine}){
    using(RegistryKey key=hive.OpenSubKey(@"SOFTWARE\Python\PythonCore\3.13\InstallPath")){if(key==null)continue;string exe=key.GetValue("ExecutablePath") as string;if(!string.IsNullOrEmpty(exe)){yield return exe;}string dir=key.GetValue("") as string;if(!string.IsNullOrEmpty(dir))yield return Path.Combine(dir,"python.exe");}
   }
-  string[] paths=(Environment.GetEnvironmentVariable("PATH")??"").Split(Path.PathSeparator);
-  foreach(string path in paths){if(string.IsNullOrWhiteSpace(path))continue;yield return Path.Combine(path.Trim().Trim('"'),"python.exe");}
+  foreach(string path in (Environment.GetEnvironmentVariable("PATH")??"").Split(Path.PathSeparator)){if(string.IsNullOrWhiteSpace(path))continue;yield return Path.Combine(path.Trim().Trim('"'),"python.exe");}
  }
  static bool Compatible(string executable){
   // A candidate also needs pythonw.exe beside it, because the client is started through
